@@ -1,0 +1,10 @@
+namespace InfiniteDoodle
+{
+    public enum ShapeType
+    {
+        Shape,
+        Freedraw,
+        Stamp,
+        Text,
+    }
+}
