@@ -101,7 +101,7 @@ namespace InfiniteDoodle
 					doodle=new Doodle(true);
 					pausemenu=null;
 				}
-				else if (sr==SignInManager.UpdateAction.ContinueGame)
+				else if (sr==SignInManager.UpdateAction.None)
 				{
 					if (!menu)
 					{

@@ -548,7 +548,7 @@ namespace InfiniteDoodle {
                 World shapeworld = rootworld.GetWorldFromId(id);
                 ShapeType type = (ShapeType)reader.ReadInt32();
                 Shape shape = null;
-                if (type == ShapeType.Line) shape = new Shape(shapeworld, reader);
+                if (type == ShapeType.Shape) shape = new Shape(shapeworld, reader);
                 if (type == ShapeType.Freedraw) shape = new Freedraw(shapeworld, reader);
                 if (type == ShapeType.Stamp) shape = new Stamp(shapeworld, reader);
                 if (type == ShapeType.Text) shape = new Text(shapeworld, reader);

@@ -853,7 +853,7 @@ namespace InfiniteDoodle
 
             Vector2 pos = new Vector2(Global.screenWidth / 2, Global.screenHeight - 80 * Global.ScreenScale);
             Vector2 scale = new Vector2(Global.ScreenScale * 0.5f);
-            TextMan.DrawFlags flags = TextMan.DrawFlags.AlignBottom | TextMan.DrawFlags.AlignCenter;
+            TextMan.DrawFlags flags = TextMan.DrawFlags.VerBottom | TextMan.DrawFlags.HorCentre;
 
 
             float t = (tutorialtime - 60) / 60f;

@@ -33,11 +33,11 @@ namespace InfiniteDoodle
             GameTex ctrl = ContentStore.controller[0];
             ctrl.Draw(batch, Global.centreScreen + offset, Color.White, 0, ctrl.Centre, Global.ScreenScale, SpriteEffects.None, 0);
 
-            DrawText(batch, "MOVE_CURSOR", new Vector2(-300, 25), TextMan.DrawFlags.VerCentre | TextMan.DrawFlags.RightAlign);
-            DrawText(batch, "ROTATE_LEFT", new Vector2(-260, -230), TextMan.DrawFlags.HorCentre | TextMan.DrawFlags.BottomAlign);
-            DrawText(batch, "ZOOM_OUT", new Vector2(-80, -230), TextMan.DrawFlags.HorCentre | TextMan.DrawFlags.BottomAlign);
-            DrawText(batch, "ZOOM_IN", new Vector2(80, -230), TextMan.DrawFlags.HorCentre | TextMan.DrawFlags.BottomAlign);
-            DrawText(batch, "ROTATE_RIGHT", new Vector2(260, -230), TextMan.DrawFlags.HorCentre | TextMan.DrawFlags.BottomAlign);
+            DrawText(batch, "MOVE_CURSOR", new Vector2(-300, 25), TextMan.DrawFlags.VerCentre | TextMan.DrawFlags.HorRight);
+            DrawText(batch, "ROTATE_LEFT", new Vector2(-260, -230), TextMan.DrawFlags.HorCentre | TextMan.DrawFlags.VerBottom);
+            DrawText(batch, "ZOOM_OUT", new Vector2(-80, -230), TextMan.DrawFlags.HorCentre | TextMan.DrawFlags.VerBottom);
+            DrawText(batch, "ZOOM_IN", new Vector2(80, -230), TextMan.DrawFlags.HorCentre | TextMan.DrawFlags.VerBottom);
+            DrawText(batch, "ROTATE_RIGHT", new Vector2(260, -230), TextMan.DrawFlags.HorCentre | TextMan.DrawFlags.VerBottom);
             DrawText(batch, "UNDO", new Vector2(295, -170), TextMan.DrawFlags.VerCentre);
             DrawText(batch, "REDO", new Vector2(295, -110), TextMan.DrawFlags.VerCentre);
             DrawText(batch, "COLOR_SELECT", new Vector2(295, +7), TextMan.DrawFlags.VerCentre);
