@@ -74,6 +74,8 @@ namespace InfiniteDoodle.Tests
         public static string SaveFolder;
 
         public static Game1 Game { get { return game; } }
+        public static string Container { get { return Path.Combine(SaveFolder, "SavedGames", "InfiniteDoodle"); } }
+        public static string SystemFile { get { return Path.Combine(Container, Tutorials.SYSTEM_FILENAME); } }
         public static Driver GameDriver { get { return driver; } }
 
         public static void Start()
@@ -86,6 +88,7 @@ namespace InfiniteDoodle.Tests
                 Environment.CurrentDirectory = AppContext.BaseDirectory;
                 SaveFolder = Path.Combine(Path.GetTempPath(), "InfiniteDoodleTests" + Environment.ProcessId);
                 Environment.SetEnvironmentVariable("XDG_DATA_HOME", SaveFolder);
+                Directory.CreateDirectory(Container);
                 Console.SetIn(new GuideInput());
                 Thread thread = new Thread(() =>
                 {
@@ -172,6 +175,32 @@ namespace InfiniteDoodle.Tests
         {
             VirtualController.Release(button);
             Frames(3);
+        }
+
+        public static void Stick(float x, float y, int frames)
+        {
+            VirtualController.SetSticks(new Vector2(x, y), Vector2.Zero);
+            Frames(frames);
+            VirtualController.SetSticks(Vector2.Zero, Vector2.Zero);
+            Frames(2);
+        }
+
+        //Hold A and move the stick: a stroke
+        public static void Stroke(float x, float y, int frames)
+        {
+            Hold(Buttons.A);
+            Stick(x, y, frames);
+            Release(Buttons.A);
+        }
+
+        public static List<Microsoft.Xna.Framework.Graphics.VertexPositionColor> Vertices(Shape shape)
+        {
+            return Get<List<Microsoft.Xna.Framework.Graphics.VertexPositionColor>>(shape, "vertices");
+        }
+
+        public static Vector2 Point(Freedraw line, int index)
+        {
+            return Get<Vector2>(Get<System.Collections.IList>(line, "pointlist")[index], "pt");
         }
 
         public static void Type(string line)
