@@ -41,7 +41,7 @@ namespace InfiniteDoodle
 		{
 			get
 			{
-				return (indices.Count>0);
+				return (indices.Count>0 || (primtype==PrimType.ColorLine && vertices.Count>1));
 			}
 		}
 

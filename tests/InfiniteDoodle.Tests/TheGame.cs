@@ -203,6 +203,16 @@ namespace InfiniteDoodle.Tests
             return Get<Vector2>(Get<System.Collections.IList>(line, "pointlist")[index], "pt");
         }
 
+        public static void UseTool(ToolSelector.Tool tool)
+        {
+            Run(() => Set(typeof(ToolSelector), "selected", (int)tool));
+        }
+
+        public static void CursorTo(Vector2 screen)
+        {
+            Run(() => Set(Get<Cursor>(CurrentDoodle, "cursor"), "pos", screen));
+        }
+
         public static void Type(string line)
         {
             GuideInput.Lines.Add(line);
