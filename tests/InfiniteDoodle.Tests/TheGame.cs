@@ -33,12 +33,14 @@ namespace InfiniteDoodle.Tests
     }
 
     //A component of the test's own, updated inside Game1.Update's try after the game's own work
-    class Driver : GameComponent
+    class Driver : DrawableGameComponent
     {
         public readonly Queue<Action> Work = new Queue<Action>();
         public int Frames;
         public Exception ThrowOnce;
         public bool QuitSeen;
+        public Point? PixelAt;
+        public Color Pixel;
 
         public Driver(Game game)
             : base(game)
@@ -64,6 +66,16 @@ namespace InfiniteDoodle.Tests
             ThrowOnce = null;
             if (e != null)
                 throw e;
+        }
+
+        //Reads a pixel of the frame the game drew, before it is shown
+        public override void Draw(GameTime gameTime)
+        {
+            if (PixelAt == null)
+                return;
+            Color[] data = new Color[1];
+            GraphicsDevice.GetBackBufferData(new Rectangle(PixelAt.Value.X, PixelAt.Value.Y, 1, 1), data, 0, 1);
+            Pixel = data[0];
         }
     }
 
