@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Xunit;
 using static InfiniteDoodle.Tests.TheGame;
@@ -53,6 +55,56 @@ namespace InfiniteDoodle.Tests
                 //Shapes smaller than the minimum size are not hit
                 Assert.False(line.PointInShape(origin + new Vector2(50, 0), 200));
             });
+        }
+
+        [Fact]
+        public void ASavedDoodleLoadsBackWithTheSameShapesInTheSameWorlds()
+        {
+            Run(() =>
+            {
+                Doodle doodle = new Doodle(false);
+                World root = Get<World>(doodle, "rootworld");
+                World child = new World(root, new Mapping(new Vector2(10, 20), 50000));
+                root.AddChild(child);
+                List<Shape> shapes = Get<List<Shape>>(doodle, "shapes");
+                Freedraw line = new Freedraw(root, null, new Vector2(1, 2), Color.Red, 3);
+                line.Add(new Vector2(30, 40), 3);
+                shapes.Add(line);
+                Shape rect = new RectangleFill(child, new Vector2(-5, -5), Color.Blue);
+                rect.Add(new Vector2(5, 5), 0);
+                shapes.Add(rect);
+                shapes.Add(new Stamp(child, "shape03.svg", new Vector2(7, 8), 2, 0.5f));
+                Text text = new Text();
+                Set(text, "world", root);
+                Set(text, "text", "Hi!");
+                Set(text, "color", Color.Green);
+                Set(text, "size", 4f);
+                text.CreateText();
+                shapes.Add(text);
+                foreach (Shape shape in shapes)
+                    shape.Finish();
+
+                MemoryStream stream = new MemoryStream();
+                doodle.Save(new BinaryWriter(stream));
+                stream.Position = 0;
+                Doodle loaded = new Doodle(new BinaryReader(stream));
+                List<Shape> loadedshapes = Get<List<Shape>>(loaded, "shapes");
+                Assert.Equal(new[] { typeof(Freedraw), typeof(Shape), typeof(Stamp), typeof(Text) }, loadedshapes.Select(s => s.GetType()));
+                Assert.Equal(new[] { 0, 1, 1, 0 }, loadedshapes.Select(s => s.World.Id));
+                Assert.Equal(50000, loadedshapes[1].World.Pos.scale);
+                Assert.Same(Get<World>(loaded, "rootworld"), Get<World>(loaded, "world"));
+                for (int i = 0; i < shapes.Count; i++)
+                {
+                    Assert.Equal(Vertices(shapes[i]).Select(v => v.Position), Vertices(loadedshapes[i]).Select(v => v.Position));
+                    Assert.Equal(Vertices(shapes[i]).Select(v => v.Color), Vertices(loadedshapes[i]).Select(v => v.Color));
+                }
+            });
+        }
+
+        [Fact]
+        public void RemoveUnsupportedCharsDropsWhatTheFontCannotDraw()
+        {
+            Assert.Equal("My doodle", TextMan.RemoveUnsupportedChars(Global.gamefont, "\tMy\t\t do\u00f6odle\u2603"));
         }
     }
 }

@@ -32,6 +32,32 @@ namespace InfiniteDoodle.Tests
         }
     }
 
+    //What the console Guide wrote
+    class GuideOutput : TextWriter
+    {
+        public static readonly System.Text.StringBuilder Text = new System.Text.StringBuilder();
+
+        public override System.Text.Encoding Encoding { get { return System.Text.Encoding.UTF8; } }
+
+        public override void Write(char value)
+        {
+            lock (Text)
+                Text.Append(value);
+        }
+
+        public static bool Said(string text)
+        {
+            lock (Text)
+                return Text.ToString().Contains(text);
+        }
+
+        public static void Clear()
+        {
+            lock (Text)
+                Text.Clear();
+        }
+    }
+
     //A component of the test's own, updated inside Game1.Update's try after the game's own work
     class Driver : DrawableGameComponent
     {
@@ -102,6 +128,7 @@ namespace InfiniteDoodle.Tests
                 Environment.SetEnvironmentVariable("XDG_DATA_HOME", SaveFolder);
                 Directory.CreateDirectory(Container);
                 Console.SetIn(new GuideInput());
+                Console.SetOut(new GuideOutput());
                 Thread thread = new Thread(() =>
                 {
                     game = new Game1();
@@ -267,6 +294,12 @@ namespace InfiniteDoodle.Tests
             while (GuideInput.Lines.TryTake(out _))
             {
             }
+            if (Run(() => Guide.IsVisible))
+            {
+                Type(null);
+                WaitFor(() => !Guide.IsVisible);
+            }
+            GuideOutput.Clear();
             if (Run(() => CurrentDoodle.StartScreen))
             {
                 Press(Buttons.Start);
