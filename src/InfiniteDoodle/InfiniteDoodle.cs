@@ -884,6 +884,54 @@ namespace InfiniteDoodle
         static public void Load()
         {
             seen = new int?[(int)Tutorial.Count];
+
+            //open a container.
+            StorageContainer container = SignInManager.OpenContainer("InfiniteDoodle");
+
+            if (container == null)
+                return;
+
+
+            Stream stream = null;
+            BinaryReader reader = null;
+
+            try
+            {
+                // Open the file in reading mode.
+                stream = container.OpenFile(SYSTEM_FILENAME, FileMode.Open, FileAccess.Read, FileShare.Read);
+                reader = new BinaryReader(stream);
+
+
+                int count = reader.ReadInt32();
+                for (int i = 0; i < count && i < seen.Length; i++)
+                {
+                    if (reader.ReadBoolean()) //have we seen it
+                        seen[i] = 0;
+                }
+
+            }
+            catch (Exception ex)
+            {
+                seen = new int?[(int)Tutorial.Count];
+            }
+
+
+
+            //close the file
+            try
+            {
+                if (reader != null)
+                    reader.Close();
+                if (stream != null)
+                    stream.Close();
+            }
+            catch (Exception ex)
+            {
+            }
+
+
+            //close the container
+            container.Dispose();
         }
 
 
