@@ -29,6 +29,7 @@ namespace InfiniteDoodle
 		{
 			Graphics_DeviceReset(null,null);
 			Global.graphics.DeviceReset+=Graphics_DeviceReset;
+			Window.ClientSizeChanged+=Graphics_DeviceReset;
 			batch=new SpriteBatch(Global.graphics.GraphicsDevice);
 			CreateMenu();
 			Svg.LoadFiles();
