@@ -242,6 +242,16 @@ namespace InfiniteDoodle.Tests
             return Get<Vector2>(Get<System.Collections.IList>(line, "pointlist")[index], "pt");
         }
 
+        //Holds a trigger until the condition holds, at most max frames
+        public static void Zoom(bool zoomin, System.Func<bool> until, int max = 2000)
+        {
+            VirtualController.SetTriggers(zoomin ? 0 : 1, zoomin ? 1 : 0);
+            bool done = WaitFor(until, max);
+            VirtualController.SetTriggers(0, 0);
+            Frames(3);
+            Assert.True(done);
+        }
+
         public static void UseTool(ToolSelector.Tool tool)
         {
             Run(() => Set(typeof(ToolSelector), "selected", (int)tool));

@@ -39,10 +39,7 @@ namespace InfiniteDoodle.Tests
 
         static void ZoomPast64()
         {
-            VirtualController.SetTriggers(0, 1);
-            Assert.True(WaitFor(() => Get<Mapping>(CurrentDoodle, "mapping").scale > 64));
-            VirtualController.SetTriggers(0, 0);
-            Frames(3);
+            Zoom(true, () => Get<Mapping>(CurrentDoodle, "mapping").scale > 64);
         }
 
         [Fact]

@@ -21,16 +21,6 @@ namespace InfiniteDoodle.Tests
         static Mapping View { get { return Get<Mapping>(CurrentDoodle, "mapping"); } }
         static Vector2 CursorPos { get { return Get<Cursor>(CurrentDoodle, "cursor").Pos; } }
 
-        //Holds a trigger until the condition holds, at most max frames
-        static void Zoom(bool zoomin, System.Func<bool> until, int max = 2000)
-        {
-            VirtualController.SetTriggers(zoomin ? 0 : 1, zoomin ? 1 : 0);
-            bool done = WaitFor(until, max);
-            VirtualController.SetTriggers(0, 0);
-            Frames(3);
-            Assert.True(done);
-        }
-
         static void PanAway()
         {
             VirtualController.SetSticks(Vector2.Zero, new Vector2(1, 1));
