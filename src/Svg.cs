@@ -6,6 +6,8 @@ using System.Linq;
 
 
 
+using System.Globalization;
+
 using System.IO;
 
 
@@ -44,6 +46,8 @@ namespace InfiniteDoodle {
                 }
 
             } while (line != null);
+
+            reader.Close();
 
         }
 
@@ -207,6 +211,8 @@ namespace InfiniteDoodle {
 
                     prev = p;
 
+                    continue;
+
                 }
 
                 if (tokens[i] == "M") {
@@ -226,6 +232,8 @@ namespace InfiniteDoodle {
                     AddEdgeVert(p);
 
                     prev = p;
+
+                    continue;
 
                 }
 
@@ -325,17 +333,17 @@ namespace InfiniteDoodle {
 
                             Matrix matrix = Matrix.Identity;
 
-                            matrix.M11 = float.Parse(matrixtokens[0]);
+                            matrix.M11 = float.Parse(matrixtokens[0], CultureInfo.InvariantCulture);
 
-                            matrix.M21 = float.Parse(matrixtokens[1]);
+                            matrix.M12 = float.Parse(matrixtokens[1], CultureInfo.InvariantCulture);
 
-                            matrix.M12 = float.Parse(matrixtokens[2]);
+                            matrix.M21 = float.Parse(matrixtokens[2], CultureInfo.InvariantCulture);
 
-                            matrix.M22 = float.Parse(matrixtokens[3]);
+                            matrix.M22 = float.Parse(matrixtokens[3], CultureInfo.InvariantCulture);
 
                             transform *= matrix;
 
-                            transform *= Matrix.CreateTranslation(float.Parse(matrixtokens[4]), float.Parse(matrixtokens[5]), 0);
+                            transform *= Matrix.CreateTranslation(float.Parse(matrixtokens[4], CultureInfo.InvariantCulture), float.Parse(matrixtokens[5], CultureInfo.InvariantCulture), 0);
 
                         }
 
@@ -349,9 +357,9 @@ namespace InfiniteDoodle {
 
                             if (transtokens.Length != 2) throw new Exception("Wonky translation matrix");
 
-                            float x = float.Parse(transtokens[0]);
+                            float x = float.Parse(transtokens[0], CultureInfo.InvariantCulture);
 
-                            float y = float.Parse(transtokens[1]);
+                            float y = float.Parse(transtokens[1], CultureInfo.InvariantCulture);
 
                             transform *= Matrix.CreateTranslation(x, y, 0);
 
@@ -483,9 +491,9 @@ namespace InfiniteDoodle {
 
             if (xycoords.Length != 2) throw new Exception("Invalid co-ordinates");
 
-            float x = float.Parse(xycoords[0]);
+            float x = float.Parse(xycoords[0], CultureInfo.InvariantCulture);
 
-            float y = float.Parse(xycoords[1]);
+            float y = float.Parse(xycoords[1], CultureInfo.InvariantCulture);
 
             Vector2 p = new Vector2(x, y);
 

@@ -106,6 +106,8 @@ namespace InfiniteDoodle
                     y = 0;
 
                 selected = y * width + x;
+                if (selected >= items.Count)
+                    selected = items.Count - 1;
 
                 if (Input.MouseMove != Vector2.Zero)
                 {

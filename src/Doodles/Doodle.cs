@@ -19,7 +19,7 @@ namespace InfiniteDoodle {
         private string name;
         public bool Saved {
             get { return saved; }
-            set { saved = true; }
+            set { saved = value; }
         }
         private bool saved;
         private World world;
@@ -350,8 +350,8 @@ namespace InfiniteDoodle {
                     if (id != -1) {
                         Shape shape = shapes[id];
                         saved = false;
-                        FindBackgroundColor();
                         shapes.Remove(shape);
+                        FindBackgroundColor();
                         CreateUndo(new UndoItem(UndoItem.Type.AddShape, shape, -1, id));
                     }
                 }

@@ -196,6 +196,7 @@ namespace InfiniteDoodle
             }
             catch (Exception)
             {
+                success = false;
             }
 
             container.Dispose();

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
@@ -31,6 +32,28 @@ namespace InfiniteDoodle.Tests
             //A bow tie crosses itself
             Assert.False(Triangulify.Process(new List<Vector2> { new Vector2(0, 0), new Vector2(10, 10), new Vector2(10, 0), new Vector2(0, 10) }, out indices));
             Assert.False(Triangulify.Process(new List<Vector2> { new Vector2(0, 0), new Vector2(10, 0) }, out indices));
+        }
+
+        [Fact]
+        public void AStampPathIsTurnedByItsMatrixTransformAndReadTheSameInEveryCulture()
+        {
+            //A 2.5 by 1 right triangle turned a quarter by matrix(0,1,-1,0,0,0): x' = -y, y' = x
+            string file = Path.Combine(SaveFolder, "turned.svg");
+            File.WriteAllText(file, "<svg xmlns=\"http://www.w3.org/2000/svg\"><path transform=\"matrix(0,1,-1,0,0,0)\" style=\"fill:#ff0000\" d=\"M 0,0 L 2.5,0 L 0,1 z\"/></svg>");
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                List<Vector3> turned = new Svg(file).Vertices.Select(v => v.Position).ToList();
+                Vector3[] expected = { new Vector3(0.2f, -0.5f, 0), new Vector3(0.2f, 0.5f, 0), new Vector3(-0.2f, -0.5f, 0) };
+                Assert.Equal(expected.Length, turned.Count);
+                for (int i = 0; i < expected.Length; i++)
+                    Assert.True(Vector3.Distance(expected[i], turned[i]) < 0.001f, turned[i].ToString());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -147,6 +147,35 @@ namespace InfiniteDoodle.Tests
         }
 
         [Fact]
+        public void TheStampPickerStaysOnAStampWhenTheLastRowIsShort()
+        {
+            //25 stamps: the fourth row holds one, and up from the second column wraps onto an empty cell
+            Run(() => Svg.stamps.Add("last.svg", Svg.stamps["shape01.svg"]));
+            try
+            {
+                NewDoodle();
+                UseTool(ToolSelector.Tool.Stamp);
+                Press(Buttons.B);
+                Stick(1, 0, 4);
+                Stick(0, 1, 4);
+                Press(Buttons.A);
+                Press(Buttons.A);
+                Assert.Null(Run(() => Get<FatalFail>(TheGame.Game, "fatalfail")));
+                Assert.Equal("last.svg", Get<string>(Assert.IsType<Stamp>(Assert.Single(Run(() => Shapes))), "stamp"));
+            }
+            finally
+            {
+                Run(() =>
+                {
+                    Svg.stamps.Remove("last.svg");
+                    Set(typeof(ToolSelector), "selected", (int)ToolSelector.Tool.Freedraw);
+                    Set(TheGame.Game, "doodle", new Doodle(false));
+                    Set(TheGame.Game, "fatalfail", null);
+                });
+            }
+        }
+
+        [Fact]
         public void TheSelectToolPicksUpMovesRotatesScalesAndDropsAShapeAndBDeletesIt()
         {
             NewDoodle();

@@ -120,5 +120,34 @@ namespace InfiniteDoodle.Tests
             Assert.Equal(colour, GameDriver.Pixel);
             GameDriver.PixelAt = null;
         }
+
+        [Fact]
+        public void DeletingAShapeDrawnBeforeTheBackgroundShapeMovesTheBackgroundDownWithIt()
+        {
+            NewDoodle();
+            World root = Run(() => CurrentWorld);
+            Vector2 on = Run(() => Global.centreScreen + new Vector2(57, 23));
+            CursorTo(on - new Vector2(20, 0));
+            Zoom(true, () => CurrentWorld != root);
+            World child = Run(() => CurrentWorld);
+            //A line in the child world, then a rectangle over it in the root: two worlds down the rectangle is the
+            //background, and the line under the cursor is shape 0, below it
+            Stroke(1, 0, 10);
+            CursorTo(on);
+            Zoom(false, () => CurrentWorld == root);
+            UseTool(ToolSelector.Tool.RectangleFill);
+            CursorTo(on - new Vector2(200, 200));
+            Stroke(1, -1, 44);
+            Shape rect = Run(() => Shapes[1]);
+            CursorTo(on);
+            Zoom(true, () => CurrentWorld.Parent != null && CurrentWorld.Parent.Parent != null);
+            Assert.Same(child, Run(() => CurrentWorld.Parent));
+            Assert.Equal(1, Run(() => Get<int>(CurrentDoodle, "zoomstartid")));
+            UseTool(ToolSelector.Tool.Select);
+            Press(Buttons.B);
+            Assert.Same(rect, Assert.Single(Run(() => Shapes)));
+            Assert.Equal(0, Run(() => Get<int>(CurrentDoodle, "zoomstartid")));
+            Assert.Equal(Vertices(rect)[0].Color, Run(() => Get<Color?>(CurrentDoodle, "zoomcolor")));
+        }
     }
 }
