@@ -9,8 +9,7 @@ namespace InfiniteDoodle
 {
     internal class PauseMenu
     {
-        //このメニュー１つのためにSpriteBatchを毎回生成し、End()とともにGPUへの命令を発行する
-        //SpriteBatch generates each time, and issues a command to the GPU with the End () for one of this menu
+        //A SpriteBatch of its own for this menu; each End() sends its sprites to the GPU
         private SpriteBatch batch;
 
         private class MenuItem
@@ -60,7 +59,6 @@ namespace InfiniteDoodle
 
             public void Update()
             {
-                //目標位置へ少しずつ近づける
                 //Move gradually toward the target position
                 pos += (targetpos - pos) * 0.2f;
             }
@@ -112,7 +110,7 @@ namespace InfiniteDoodle
                 active = value;
                 float dy = 96.0f * Global.ScreenScale;
                 Vector2 itempos = Global.centreScreen;
-                itempos.Y -= dy * (items.Count - 1) / 2.0f;//中央寄せにする //Centered
+                itempos.Y -= dy * (items.Count - 1) / 2.0f;//Centred
                 for (int i = 0; i < items.Count; i++)
                 {
                     if (!active)
@@ -156,7 +154,6 @@ namespace InfiniteDoodle
             opt_resume = items.Count;
             items.Add(new MenuItem(TextMan.GetText("RESUME")));
 
-            //試用版
             //Trial
             if (SignInManager.Trial)
             {
@@ -213,18 +210,15 @@ namespace InfiniteDoodle
         {
             if (unsavedmenu != null)
             {
-                //表示更新中
-                //Updating the display
+                //Wait for the message box
                 bool? select = unsavedmenu.Update();
                 if (select.HasValue)
                 {
-                    //終了
-                    //Exit
+                    //It has closed
                     unsavedmenu = null;
                     if (select.Value)
                     {
-                        //Yesを選んだ
-                        //Choose a Yes
+                        //Yes was chosen
                         if (selected == opt_new) return new Doodle(false);
                         if (selected == opt_load) submenu = loadmenu = new LoadMenu();
                         if (selected == opt_title) Global.gototitle = true;
@@ -241,8 +235,7 @@ namespace InfiniteDoodle
                     submenu = null;
                     if (loadmenu != null)
                     {
-                        //ロードメニューで終了したときは、ファイルを読み込んだDoodleデータを返す
-                        //Returns Doodle data read the file When it finishes the load menu
+                        //When the load menu closes, return the doodle it read from the file
                         Doodle data = loadmenu.Doodle;
                         loadmenu = null;
                         return data;
@@ -251,12 +244,10 @@ namespace InfiniteDoodle
                 return null;
             }
 
-            //サインインが有効になったばかりのとき、トライアルメニューを抜け、通常のメニューとする
-            //When you just enabled the sign-in, the exit trial menu, the normal menu
+            //When the full game has just been unlocked, leave the trial menu for the normal one
             if (wastrial && !SignInManager.Trial)
             {
-                //再度メニューを作り直し、トライアルメニューを取り除く
-                //Re-create the menu again, remove the trial menu
+                //Create the menu again, without the trial items
                 bool active = Active;
                 CreateMenu();
                 Active = active;
@@ -301,8 +292,7 @@ namespace InfiniteDoodle
         {
             if (selected == opt_new || selected == opt_load || selected == opt_title || selected == opt_quit)
             {
-                //これから初期化するのにデータがセーブされていない
-                //It is not save the data to be initialized from now
+                //The doodle is about to be replaced but has not been saved
                 if (!doodle.Saved)
                 {
                     unsavedmenu = new DoodleUnsaved();

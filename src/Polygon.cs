@@ -28,12 +28,11 @@ namespace InfiniteDoodle
             pointlist[pointlist.Count - 1] = end;
             if (pointlist.Count > 2 && !Triangulify.Process(pointlist, out lineseg))
             {
-                //ダメ //Invalid, restore the previous point
+                //Invalid, restore the previous point
                 pointlist[pointlist.Count - 1] = skip;
             }
 
-            //クリックするとそこから新しい線を伸ばす
-            //When you click a new line is extended from there
+            //A click starts a new line from there
             if (Input.ButtonHit(Input.Button.Draw, true, true))
             {
                 clicktime = Global.ticker;
@@ -50,8 +49,7 @@ namespace InfiniteDoodle
         {
             if (Input.ButtonHit(Input.Button.Draw, true, true))
             {
-                //クリックは一瞬で終了する
-                //Click is completed in a moment
+                //A quick second click finishes the polygon
                 if (Global.ticker < clicktime + 16)
                 {
                     return true;

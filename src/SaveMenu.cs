@@ -6,8 +6,7 @@ using Microsoft.Xna.Framework.Storage;
 
 namespace InfiniteDoodle
 {
-    //保存メニューは他の一部のメニューと異なり、ゲーム描画に影響を及ぼさないのでSpriteBatchは必要ない
-    //Save the menu unlike some other menus, because it does not affect the game drawing not SpriteBatch is not necessary
+    //Unlike some other menus, the save menu draws nothing, so it needs no SpriteBatch
     internal class SaveMenu : ISubMenu
     {
         private Doodle doodle;
@@ -23,8 +22,7 @@ namespace InfiniteDoodle
         {
             this.doodle = doodle;
 
-            //まだ保存デバイスが選ばれていなければ、選ぶように促される
-            //Still saved if you do not select devices, urged to choose
+            //If no storage device has been chosen yet, the player is asked to choose one
             SignInManager.SelectDevice();
         }
 
@@ -34,15 +32,13 @@ namespace InfiniteDoodle
             {
                 if (messageresult.IsCompleted)
                 {
-                    //表示されたメッセージを見て「OK」を押すと、メニューを抜ける
-                    //Looking at the displayed message When you press the "OK" key, the menu exits
+                    //Once the player presses "OK" on the message, the menu closes
                     SignInManager.CloseGuide();
                     return false;
                 }
             }
             else if (messagestring != null)
             {
-                //メッセージをポップアップ表示する
                 //Show the message pop-up
                 if (SignInManager.OpenGuide())
                 {
@@ -60,13 +56,11 @@ namespace InfiniteDoodle
                     int? selected = Guide.EndShowMessageBox(overwriteresult);
                     if (selected.HasValue && selected.Value == 0)
                     {
-                        //Yesが選ばれたので、上書き保存する
-                        //Yes has been selected, and then overwrite the
+                        //Yes has been selected, so overwrite the file
                         TrySave(doodle);
                     }
                     else
                     {
-                        //Noが選ばれたので、保存メニューを解除する
                         //No has been selected, so close the save menu
                         return false;
                     }
@@ -85,7 +79,6 @@ namespace InfiniteDoodle
                     {
                         container.Dispose();
 
-                        //同じファイル名が既に使われていないか確認する
                         //Make sure that the same file name is not already used
                         if (SignInManager.OpenGuide())
                         {
@@ -115,14 +108,12 @@ namespace InfiniteDoodle
                     }
                     if (filename == null || filename.Length == 0)
                     {
-                        //キャンセルした場合は保存メニューを解除する
-                        //If you cancel the Clear the save menu
+                        //If the player cancels, close the save menu
                         return false;
                     }
                     if (filename.ToLower() == "system".ToLower())
                     {
-                        //滅多にないと思うけど、systemをファイル名にしたくない
-                        //I doubt hardly ever, I do not want to be the system to file name
+                        //Unlikely, but the system file must not be used as a doodle's file name
                         messagestring = TextMan.GetText("UNABLE_TO_SAVE");
                     }
                     saveresult = null;
@@ -130,7 +121,6 @@ namespace InfiniteDoodle
             }
             else
             {
-                //描き込みデータを保存する
                 //Save the drawing data
                 if (!SignInManager.usedevice || !SignInManager.device.IsConnected)
                 {
@@ -148,7 +138,6 @@ namespace InfiniteDoodle
 
         private void TrySave(Doodle doodle)
         {
-            //ファイル名を保存する
             //Save the file name
             doodle.Name = filename;
 
@@ -166,8 +155,7 @@ namespace InfiniteDoodle
         {
             bool success = true;
 
-            //描き込みデータをストレージに保存する
-            //Save the storage and burn in the data
+            //Save the drawing data to storage
             StorageContainer container = SignInManager.OpenContainer("InfiniteDoodle");
             if (container == null) return false;
             Stream stream = null;
@@ -178,7 +166,7 @@ namespace InfiniteDoodle
                 stream = container.OpenFile(filename, FileMode.Create, FileAccess.Write, FileShare.Write);
                 writer = new BinaryWriter(stream);
 
-                writer.Write((int)0);//怪しげなシグネイチャ //Mysterious signature
+                writer.Write((int)0);
 
                 doodle.Save(writer);
             }
@@ -187,7 +175,6 @@ namespace InfiniteDoodle
                 success = false;
             }
 
-            //閉じる
             //Close
             try
             {

@@ -6,14 +6,14 @@ namespace InfiniteDoodle
 {
     internal class SpriteSheetStrip
     {
-        private GameTex[] list;//先ずテクスチャを0から順に並べて格納する //After the texture, 0 is sequentially stored in
+        private GameTex[] list;//The textures, stored in order from 0
 
         public Texture2D Tex
         {
             get { return list[0].Tex; }
         }
 
-        //グリッドに等分割されていない //It is not equally divided into the grid
+        //Not divided into a grid
         public SpriteSheetStrip(Texture2D tex)
         {
             list = new GameTex[1];
@@ -21,7 +21,7 @@ namespace InfiniteDoodle
             list[0] = new GameTex(tex);
         }
 
-        //グリッドに等分割されていない //It is not equally divided into the grid
+        //Not divided into a grid
         public SpriteSheetStrip(ContentManager content, string name)
         {
             Texture2D tex = content.Load<Texture2D>(name);
@@ -31,7 +31,7 @@ namespace InfiniteDoodle
             list[0] = new GameTex(tex);
         }
 
-        //グリッドに等分割されている //Grid is divided into equal
+        //Divided into an equal grid
         public SpriteSheetStrip(ContentManager content, string name, int gridx, int gridy)
         {
             Texture2D tex = content.Load<Texture2D>(name);

@@ -37,8 +37,7 @@ namespace InfiniteDoodle
             this.size = scale;
             this.angle = 0.0f;
 
-            //入力UIを表示する
-            //View the input UI
+            //Show the keyboard input
             if (SignInManager.OpenGuide())
             {
                 textresult = Guide.BeginShowKeyboardInput(SignInManager.player.Value, "Infinite Doodle", TextMan.GetText("ENTER_TEXT"), null, null, null);
@@ -96,8 +95,7 @@ namespace InfiniteDoodle
                 }
             }
 
-            //回転拡大縮小変換(変換順を間違えると挙動が不自然になる)
-            //Rotation scaling transformation (If you get the transform order is the behavior is unnatural)
+            //Scale, rotate and move (in the wrong order the text behaves oddly)
             Matrix retdeform = Global.CreateTransform(pos, size, angle);
             Global.ApplyTransform(vertices, retdeform);
         }
