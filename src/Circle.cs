@@ -77,7 +77,7 @@ namespace InfiniteDoodle
             if (size == 0)
                 seg = SEGMENTS;
             else
-                seg = 63;
+                seg = SEGMENTS - 1;
 
             for (int i = 0; i <= seg; i++)
             {

@@ -150,7 +150,7 @@ namespace InfiniteDoodle {
     }
 
     public override void Save(BinaryWriter writer) {
-      writer.Write((int)1);
+      writer.Write((int)ShapeType.Freedraw);
       writer.Write((byte)color.R);
       writer.Write((byte)color.G);
       writer.Write((byte)color.B);

@@ -75,7 +75,7 @@ namespace InfiniteDoodle
         {
             Vector3 color1 = color.ToVector3();
             Vector3 color2 = InvertColor(color).ToVector3();
-            float time = ((float)Math.PI * 2 * (ticker % 50)) / 50;
+            float time = (MathHelper.TwoPi * (ticker % 50)) / 50;
             float amount = 0.5f + (float)Math.Sin(time) * 0.5f;
             Vector3 newcolor = color1 * amount + color2 * (1f - amount);
             return new Color(newcolor);

@@ -587,19 +587,19 @@ namespace InfiniteDoodle
 
             //check tutorials
             int? t1 = Tutorials.SeenTutorial(Tutorials.Tutorial.Tools);
-            if (t1.HasValue && selected == 0)
+            if (t1.HasValue && selected == (int)Tool.Select)
                 Tutorials.LaunchTutorial(Tutorials.Tutorial.Select);
 
             int? t2 = Tutorials.SeenTutorial(Tutorials.Tutorial.Tools);
-            if (t2.HasValue && selected == 9)
+            if (t2.HasValue && selected == (int)Tool.Stamp)
                 Tutorials.LaunchTutorial(Tutorials.Tutorial.Stamp1);
 
             int? t3 = Tutorials.SeenTutorial(Tutorials.Tutorial.Stamp1);
-            if (t3.HasValue && selected == 9)
+            if (t3.HasValue && selected == (int)Tool.Stamp)
                 Tutorials.LaunchTutorial(Tutorials.Tutorial.Stamp2);
 
             int? t4 = Tutorials.SeenTutorial(Tutorials.Tutorial.Tools);
-            if (t4.HasValue && selected == 8)
+            if (t4.HasValue && selected == (int)Tool.Text)
                 Tutorials.LaunchTutorial(Tutorials.Tutorial.Text);
         }
 

@@ -133,7 +133,7 @@ namespace InfiniteDoodle
             }
 
             List<string> names = new List<string>(container.GetFileNames());
-            names.Remove("system"); // used for allowed save slots
+            names.Remove(Tutorials.SYSTEM_FILENAME); // holds the tutorials seen
             filenames = names.ToArray();
             container.Dispose();
         }
@@ -162,7 +162,7 @@ namespace InfiniteDoodle
                 stream = container.OpenFile(filename, FileMode.Open, FileAccess.Read, FileShare.Read);
                 br = new BinaryReader(stream);
                 int version = br.ReadInt32();
-                if (version > 0)
+                if (version > Global.SAVE_VERSION)
                 {
                     success = false;
                 }

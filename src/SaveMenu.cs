@@ -111,7 +111,7 @@ namespace InfiniteDoodle
                         //If the player cancels, close the save menu
                         return false;
                     }
-                    if (filename.ToLower() == "system".ToLower())
+                    if (filename.ToLower() == Tutorials.SYSTEM_FILENAME)
                     {
                         //Unlikely, but the system file must not be used as a doodle's file name
                         messagestring = TextMan.GetText("UNABLE_TO_SAVE");
@@ -166,7 +166,7 @@ namespace InfiniteDoodle
                 stream = container.OpenFile(filename, FileMode.Create, FileAccess.Write, FileShare.Write);
                 writer = new BinaryWriter(stream);
 
-                writer.Write((int)0);
+                writer.Write(Global.SAVE_VERSION);
 
                 doodle.Save(writer);
             }

@@ -363,7 +363,7 @@ namespace InfiniteDoodle
 		
 		public virtual void Save(BinaryWriter writer)
 		{
-			writer.Write(0);
+			writer.Write((int)ShapeType.Shape);
 			writer.Write((int)primtype);
 			writer.Write(color.R);
 			writer.Write(color.G);

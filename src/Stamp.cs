@@ -75,7 +75,7 @@ namespace InfiniteDoodle
         }
         public override void Save(BinaryWriter writer)
         {
-            writer.Write(2);
+            writer.Write((int)ShapeType.Stamp);
             writer.Write(stamp);
             Global.SaveVector(writer, pos);
             writer.Write(scale);

@@ -15,7 +15,7 @@ namespace InfiniteDoodle
             HorRight = 2,
             VerCentre = 4,
             VerBottom = 8,
-            Centred = 5
+            Centred = HorCentre | VerCentre
         }
 
         static Dictionary<string,string> table;
@@ -115,9 +115,9 @@ namespace InfiniteDoodle
                 Vector2 size = MeasureText(font, text, scale);
 
                 if ((flags & DrawFlags.HorCentre) != 0)
-                    pos += Global.AngleDistToVector(angle - (float)Math.PI / 2.0f, size.X / 2.0f);
+                    pos += Global.AngleDistToVector(angle - MathHelper.PiOver2, size.X / 2.0f);
                 if ((flags & DrawFlags.HorRight) != 0)
-                    pos += Global.AngleDistToVector(angle - (float)Math.PI / 2.0f, size.X);
+                    pos += Global.AngleDistToVector(angle - MathHelper.PiOver2, size.X);
                 if ((flags & DrawFlags.VerCentre) != 0)
                     pos += Global.AngleDistToVector(angle, size.Y / 2.0f);
                 if ((flags & DrawFlags.VerBottom) != 0)
@@ -135,7 +135,7 @@ namespace InfiniteDoodle
                     string substr = text.Substring(0, ofs);
                     Vector2 size = font.MeasureString(substr) * scale;
                     batch.DrawString(font, substr, pos, color, angle, Vector2.Zero, scale, SpriteEffects.None, 0);
-                    pos += Global.AngleDistToVector(angle + (float)Math.PI / 2.0f, size.X);
+                    pos += Global.AngleDistToVector(angle + MathHelper.PiOver2, size.X);
 
                     Vector2 cpos = pos;
                     string symbch = text[ofs + 1].ToString();
@@ -147,7 +147,7 @@ namespace InfiniteDoodle
                     cpos.Y += (128 * scale.Y - csize.Y) / 2;
 
                     batch.DrawString(symbolfont, symbch, cpos, ccol, angle, Vector2.Zero, scale, SpriteEffects.None, 0);
-                    pos += Global.AngleDistToVector(angle + (float)Math.PI / 2.0f, csize.X);
+                    pos += Global.AngleDistToVector(angle + MathHelper.PiOver2, csize.X);
 
                     text = text.Substring(ofs + 3);
                 }
