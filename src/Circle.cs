@@ -23,8 +23,8 @@ namespace InfiniteDoodle
             for (int i = 0; i < SEGMENTS; i++)
             {
                 float angle = i * MathHelper.TwoPi / SEGMENTS;
-                float x = (end.X - start.X) * (float)Math.Sin((double)angle);
-                float y = (end.Y - start.Y) * (float)Math.Cos((double)angle);
+                float x = (end.X - start.X) * (float)Math.Sin(angle);
+                float y = (end.Y - start.Y) * (float)Math.Cos(angle);
                 if (((end.X - start.X) * (end.Y - start.Y)) > 0)
                     y = -y;
 
@@ -85,18 +85,18 @@ namespace InfiniteDoodle
 
                 if (size == 0)
                 {
-                    float x = outerx * (float)Math.Sin((double)angle);
-                    float y = outery * (float)Math.Cos((double)angle);
+                    float x = outerx * (float)Math.Sin(angle);
+                    float y = outery * (float)Math.Cos(angle);
                     Vector2 pos = start + new Vector2(x, y);
 
                     vertices.Add(new VertexPositionColor(new Vector3(pos, 0), color));
                 }
                 else
                 {
-                    float xinner = innerx * (float)Math.Sin((double)angle);
-                    float xouter = outerxx * (float)Math.Sin((double)angle);
-                    float yinner = innery * (float)Math.Cos((double)angle);
-                    float youter = outeryy * (float)Math.Cos((double)angle);
+                    float xinner = innerx * (float)Math.Sin(angle);
+                    float xouter = outerxx * (float)Math.Sin(angle);
+                    float yinner = innery * (float)Math.Cos(angle);
+                    float youter = outeryy * (float)Math.Cos(angle);
                     Vector2 posinner = start + new Vector2(xinner, yinner);
                     Vector2 posouter = start + new Vector2(xouter, youter);
 

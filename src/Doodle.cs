@@ -378,8 +378,7 @@ namespace InfiniteDoodle {
 
         private void MoveBack() {
             Rect rect = selected.TransformedBound(SelectedTransform);
-            int id = shapes.IndexOf(selected);
-            int start = id;
+            int start = shapes.IndexOf(selected);
             do {
                 start--;
             }
@@ -392,8 +391,7 @@ namespace InfiniteDoodle {
 
         private void MoveForward() {
             Rect rect = selected.TransformedBound(SelectedTransform);
-            int id = shapes.IndexOf(selected);
-            int start = id;
+            int start = shapes.IndexOf(selected);
             do {
                 start++;
             }

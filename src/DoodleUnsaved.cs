@@ -14,8 +14,7 @@ namespace InfiniteDoodle
                 if (unsavedresult.IsCompleted)
                 {
                     SignInManager.CloseGuide();
-                    int? tmp = Guide.EndShowMessageBox(unsavedresult);
-                    return (tmp == 0);
+                    return (Guide.EndShowMessageBox(unsavedresult) == 0);
                 }
             }
             else if (SignInManager.OpenGuide())

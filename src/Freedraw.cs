@@ -151,13 +151,13 @@ namespace InfiniteDoodle {
 
     public override void Save(BinaryWriter writer) {
       writer.Write((int)ShapeType.Freedraw);
-      writer.Write((byte)color.R);
-      writer.Write((byte)color.G);
-      writer.Write((byte)color.B);
+      writer.Write(color.R);
+      writer.Write(color.G);
+      writer.Write(color.B);
       writer.Write(pointlist.Count);
       for (int i = 0; i < pointlist.Count; ++i) {
         Global.SaveVector(writer, pointlist[i].pt);
-        writer.Write((float)pointlist[i].size);
+        writer.Write(pointlist[i].size);
       }
     }
 

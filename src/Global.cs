@@ -44,17 +44,17 @@ namespace InfiniteDoodle
         public static Vector2 AngleDistToVector(float angle, float distance)
         {
             Vector2 res = Vector2.Zero;
-            res.X = (float)(distance * Math.Sin((double)angle));
-            res.Y = (float)(-distance * Math.Cos((double)angle));
+            res.X = (float)(distance * Math.Sin(angle));
+            res.Y = (float)(-distance * Math.Cos(angle));
             return res;
         }
         public static float VectorToAngle(Vector2 vector)
         {
-            return (float)(Math.Atan2(vector.X, -vector.Y));
+            return (float)Math.Atan2(vector.X, -vector.Y);
         }
         public static float VectorToDist(Vector2 vector)
         {
-            return (float)(Math.Sqrt((vector.X * vector.X + vector.Y * vector.Y)));
+            return (float)Math.Sqrt(vector.X * vector.X + vector.Y * vector.Y);
         }
         public static bool InTriangle(Vector3 a, Vector3 b, Vector3 c, Vector3 p)
         {

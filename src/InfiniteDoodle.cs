@@ -275,7 +275,7 @@ namespace InfiniteDoodle
                     //open the guide, bring them to it, close the guide
                     if (OpenGuide())
                     {
-                        Microsoft.Xna.Framework.GamerServices.Guide.ShowSignIn(1, false);
+                        Guide.ShowSignIn(1, false);
 
                         CloseGuide();
                     }
@@ -400,8 +400,8 @@ namespace InfiniteDoodle
             Vector3 p1 = new Vector3(start.X, start.Y, 0);
             Vector3 p2 = new Vector3(end.X, end.Y, 0);
 
-            vertices.Add(new Microsoft.Xna.Framework.Graphics.VertexPositionColor(p1, color));
-            vertices.Add(new Microsoft.Xna.Framework.Graphics.VertexPositionColor(p2, color));
+            vertices.Add(new VertexPositionColor(p1, color));
+            vertices.Add(new VertexPositionColor(p2, color));
         }
 
         void ThickLine()
@@ -586,20 +586,16 @@ namespace InfiniteDoodle
 
 
             //check tutorials
-            int? t1 = Tutorials.SeenTutorial(Tutorials.Tutorial.Tools);
-            if (t1.HasValue && selected == (int)Tool.Select)
+            if (Tutorials.SeenTutorial(Tutorials.Tutorial.Tools).HasValue && selected == (int)Tool.Select)
                 Tutorials.LaunchTutorial(Tutorials.Tutorial.Select);
 
-            int? t2 = Tutorials.SeenTutorial(Tutorials.Tutorial.Tools);
-            if (t2.HasValue && selected == (int)Tool.Stamp)
+            if (Tutorials.SeenTutorial(Tutorials.Tutorial.Tools).HasValue && selected == (int)Tool.Stamp)
                 Tutorials.LaunchTutorial(Tutorials.Tutorial.Stamp1);
 
-            int? t3 = Tutorials.SeenTutorial(Tutorials.Tutorial.Stamp1);
-            if (t3.HasValue && selected == (int)Tool.Stamp)
+            if (Tutorials.SeenTutorial(Tutorials.Tutorial.Stamp1).HasValue && selected == (int)Tool.Stamp)
                 Tutorials.LaunchTutorial(Tutorials.Tutorial.Stamp2);
 
-            int? t4 = Tutorials.SeenTutorial(Tutorials.Tutorial.Tools);
-            if (t4.HasValue && selected == (int)Tool.Text)
+            if (Tutorials.SeenTutorial(Tutorials.Tutorial.Tools).HasValue && selected == (int)Tool.Text)
                 Tutorials.LaunchTutorial(Tutorials.Tutorial.Text);
         }
 
@@ -997,7 +993,7 @@ namespace InfiniteDoodle
         Rectangle? srcrect;
 
         //Mutators
-        public Microsoft.Xna.Framework.Graphics.Texture2D Tex { get { return tex; } }
+        public Texture2D Tex { get { return tex; } }
         public Rectangle? Rect { get { return srcrect; } }
         public Vector2 TexCoordTL
         {

@@ -32,7 +32,7 @@ namespace InfiniteDoodle
         {
             if (messageresult != null)
             {
-                if ((messageresult != null) && messageresult.IsCompleted)
+                if (messageresult.IsCompleted)
                 {
                     SignInManager.CloseGuide();
                     return false;
@@ -53,7 +53,7 @@ namespace InfiniteDoodle
             }
             else if (deleteresult != null)
             {
-                if ((deleteresult != null) && deleteresult.IsCompleted)
+                if (deleteresult.IsCompleted)
                 {
                     SignInManager.CloseGuide();
                     int? choice = Guide.EndShowMessageBox(deleteresult);

@@ -51,7 +51,7 @@ namespace InfiniteDoodle
         }
         public float WorldDistToScreen(float worlddist)
         {
-            return (float)((worlddist * scale));
+            return worlddist * scale;
         }
         public void Update(Vector2 pan, float scalediff)
         {

@@ -275,19 +275,16 @@ namespace InfiniteDoodle
 			float lsq=D.X*D.X+D.Y*D.Y;
 			if (lsq==0)
 			{
-				Vector3 D2=p-v;
-				return D2.LengthSquared();
+				return (p-v).LengthSquared();
 			}
 			float t=Vector3.Dot(p-v,w-v)/lsq;
 			if (t<0)
 			{
-				Vector3 D2=p-v;
-				return D2.LengthSquared();
+				return (p-v).LengthSquared();
 			}
 			else if (t>1)
 			{
-				Vector3 D2=p-w;
-				return D2.LengthSquared();
+				return (p-w).LengthSquared();
 			}
 			Vector3 projection=v+t*(w-v);
 			return (p-projection).LengthSquared();

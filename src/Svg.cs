@@ -495,9 +495,7 @@ namespace InfiniteDoodle {
 
             float y = float.Parse(xycoords[1], CultureInfo.InvariantCulture);
 
-            Vector2 p = new Vector2(x, y);
-
-            return p;
+            return new Vector2(x, y);
 
         }
 

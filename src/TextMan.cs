@@ -108,7 +108,6 @@ namespace InfiniteDoodle
         {
             Color ccol = new Color(color.A,color.A,color.A,color.A);
             SpriteFont symbolfont = Global.buttonfont;
-            Vector2 csca = scale;
 
             if (flags != DrawFlags.None)
             {
@@ -142,7 +141,7 @@ namespace InfiniteDoodle
                     if (symbch == "o")
                         symbch = " ";
 
-                    Vector2 csize = symbolfont.MeasureString(symbch) * csca;
+                    Vector2 csize = symbolfont.MeasureString(symbch) * scale;
                     // Custom symbol font needs a shift down to be vertically centred, sigh.
                     cpos.Y += (128 * scale.Y - csize.Y) / 2;
 
@@ -159,7 +158,6 @@ namespace InfiniteDoodle
         public static Vector2 MeasureText(SpriteFont font, string text, Vector2 scale)
         {
             SpriteFont symbolfont = Global.buttonfont;
-            Vector2 csca = scale;
 
             Vector2 size = Vector2.Zero;
             int ofs;
@@ -179,7 +177,7 @@ namespace InfiniteDoodle
                     if (symbch == "o")
                         symbch = " ";
 
-                    Vector2 csize = symbolfont.MeasureString(symbch) * csca;
+                    Vector2 csize = symbolfont.MeasureString(symbch) * scale;
                     size.X += csize.X;
                     if (csize.Y > size.Y)
                         size.Y = csize.Y;
