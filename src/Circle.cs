@@ -65,12 +65,12 @@ namespace InfiniteDoodle
             if ((end.Y - start.Y) > 0)
                 end.Y = start.Y - (end.Y - start.Y);
 
-            float outerx = (end.X - start.X);
-            float outery = (end.Y - start.Y);
+            float radiusx = (end.X - start.X);
+            float radiusy = (end.Y - start.Y);
             float innerx = (end.X - start.X) - size;
-            float outerxx = (end.X - start.X) + size;
+            float outerx = (end.X - start.X) + size;
             float innery = (end.Y - start.Y) - size;
-            float outeryy = (end.Y - start.Y) + size;
+            float outery = (end.Y - start.Y) + size;
 
 
             int seg;
@@ -85,8 +85,8 @@ namespace InfiniteDoodle
 
                 if (size == 0)
                 {
-                    float x = outerx * (float)Math.Sin(angle);
-                    float y = outery * (float)Math.Cos(angle);
+                    float x = radiusx * (float)Math.Sin(angle);
+                    float y = radiusy * (float)Math.Cos(angle);
                     Vector2 pos = start + new Vector2(x, y);
 
                     vertices.Add(new VertexPositionColor(new Vector3(pos, 0), color));
@@ -94,9 +94,9 @@ namespace InfiniteDoodle
                 else
                 {
                     float xinner = innerx * (float)Math.Sin(angle);
-                    float xouter = outerxx * (float)Math.Sin(angle);
+                    float xouter = outerx * (float)Math.Sin(angle);
                     float yinner = innery * (float)Math.Cos(angle);
-                    float youter = outeryy * (float)Math.Cos(angle);
+                    float youter = outery * (float)Math.Cos(angle);
                     Vector2 posinner = start + new Vector2(xinner, yinner);
                     Vector2 posouter = start + new Vector2(xouter, youter);
 

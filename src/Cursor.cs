@@ -79,8 +79,8 @@ namespace InfiniteDoodle {
 
         public void Draw(SpriteBatch batch) {
             Texture2D tex = ContentStore.cursor;
-            Vector2 pos2 = new Vector2(tex.Width / 2, tex.Height / 2);
-            batch.Draw(tex, pos, null, Color.White, 0.0f, pos2, Global.ScreenScale, SpriteEffects.None, 0.0f);
+            Vector2 origin = new Vector2(tex.Width / 2, tex.Height / 2);
+            batch.Draw(tex, pos, null, Color.White, 0.0f, origin, Global.ScreenScale, SpriteEffects.None, 0.0f);
         }
     }
 }

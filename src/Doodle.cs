@@ -148,10 +148,10 @@ namespace InfiniteDoodle {
         private void CreateCircle(float minangle, float maxangle, Color color) {
             float angle = minangle + (maxangle - minangle) * Global.RndFloat();
             float dist = Global.screenHeight *    0.3f + Global.screenHeight * 0.1f * Global.RndFloat();
-            Vector2 centre2 = Global.centreScreen + Global.AngleDistToVector(angle, dist);
-            Vector2 centre = mapping.ScreenToWorld(centre2);
-            Vector2 edge2 = centre2 + new Vector2(Global.screenHeight * 0.2f);
-            Vector2 edge = mapping.ScreenToWorld(edge2);
+            Vector2 screencentre = Global.centreScreen + Global.AngleDistToVector(angle, dist);
+            Vector2 centre = mapping.ScreenToWorld(screencentre);
+            Vector2 screenedge = screencentre + new Vector2(Global.screenHeight * 0.2f);
+            Vector2 edge = mapping.ScreenToWorld(screenedge);
             Shape shape = new CircleFill(world, centre, color, true);
             shape.Add(edge, 0.0f);
             shape.Finish();
@@ -519,13 +519,13 @@ namespace InfiniteDoodle {
         private Matrix SelectedTransform {
             get {
                 Mapping view = selected.World.CurrentView.Value;
-                Vector2  window = view.ScreenToWorld(cursor.Pos);
+                Vector2  dragto = view.ScreenToWorld(cursor.Pos);
                 Matrix transform = Matrix.Identity;
                 transform.Translation -= new Vector3(dragfrom, 0.0f);
                 transform *= Matrix.CreateRotationZ(rotation);
                 transform *= Matrix.CreateScale(selectedscale);
                 transform.Translation += new Vector3(dragfrom, 0.0f);
-                transform.Translation += new Vector3(window - dragfrom, 0.0f);
+                transform.Translation += new Vector3(dragto - dragfrom, 0.0f);
                 return transform;
             }
         }

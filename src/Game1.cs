@@ -55,9 +55,9 @@ namespace InfiniteDoodle
 
 		private void Graphics_DeviceReset(object sender, EventArgs e)
 		{
-			Viewport V=Global.graphics.GraphicsDevice.Viewport;
-			Global.screenWidth=V.Width;
-			Global.screenHeight=Global.graphics.GraphicsDevice.Viewport.Height;
+			Viewport viewport=Global.graphics.GraphicsDevice.Viewport;
+			Global.screenWidth=viewport.Width;
+			Global.screenHeight=viewport.Height;
 			Global.centreScreen=new Vector2(Global.screenWidth/2,Global.screenHeight/2);
 			Global.projection=Matrix.CreateOrthographic(Global.screenWidth,-Global.screenHeight,-1,1);
 			if (doodle!=null)
@@ -93,8 +93,8 @@ namespace InfiniteDoodle
 					Exit();
 				}
 				Global.ticker++;
-				SignInManager.UpdateAction sr=SignInManager.Update();
-				if (sr==SignInManager.UpdateAction.ReturnToTitle || Global.gototitle)
+				SignInManager.UpdateAction action=SignInManager.Update();
+				if (action==SignInManager.UpdateAction.ReturnToTitle || Global.gototitle)
 				{
 					Global.gototitle=false;
 					SignInManager.Reset();
@@ -102,7 +102,7 @@ namespace InfiniteDoodle
 					doodle=new Doodle(true);
 					pausemenu=null;
 				}
-				else if (sr==SignInManager.UpdateAction.None)
+				else if (action==SignInManager.UpdateAction.None)
 				{
 					if (!menu)
 					{
@@ -126,10 +126,10 @@ namespace InfiniteDoodle
 							pausemenu=new PauseMenu();
 						}
 						bool active=pausemenu.Active;
-						Doodle D=pausemenu.Update(doodle);
-						if (D!=null)
+						Doodle newdoodle=pausemenu.Update(doodle);
+						if (newdoodle!=null)
 						{
-							doodle=D;
+							doodle=newdoodle;
 						}
 						if (!active)
 						{
@@ -203,13 +203,13 @@ namespace InfiniteDoodle
 			{
 				batch.Begin();
 				string text=TextMan.GetText("PRESS_START");
-				Vector2 pos=new Vector2(0.4f*Global.ScreenScale);
+				Vector2 scale=new Vector2(0.4f*Global.ScreenScale);
 				TextMan.DrawFlags flags=TextMan.DrawFlags.Centred;
-				TextMan.DrawText(Global.gamefont,batch,text,Global.centreScreen,Color.Black,0f,pos,flags);
+				TextMan.DrawText(Global.gamefont,batch,text,Global.centreScreen,Color.Black,0f,scale,flags);
 				text=TextMan.GetText("INFINITE_DOODLE");
-				pos=new Vector2(1f*Global.ScreenScale);
+				scale=new Vector2(1f*Global.ScreenScale);
 				Vector2 position=new Vector2(Global.screenWidth/2,250*Global.ScreenScale);
-				TextMan.DrawText(Global.gamefont,batch,text,position,Color.Black,0f,pos,flags);
+				TextMan.DrawText(Global.gamefont,batch,text,position,Color.Black,0f,scale,flags);
 				batch.End();
 			}
 

@@ -192,9 +192,9 @@ namespace InfiniteDoodle
                 if (!storageRemovedResult.IsCompleted)
                     return UpdateAction.BlockInput;
 
-                int? useless = Guide.EndShowMessageBox(storageRemovedResult);
+                int? choice = Guide.EndShowMessageBox(storageRemovedResult);
 
-                usedevice = (useless != null && useless.Value == 0); //yes
+                usedevice = (choice != null && choice.Value == 0); //yes
                 device = null;
 
                 storageRemovedResult = null;
@@ -819,14 +819,14 @@ namespace InfiniteDoodle
                 if (tutorial == Tutorial.Stamp2)
                     trysave = true;
 
-                bool loadsave = true;
+                bool allseen = true;
                 for (int i = 0; i < (int)Tutorial.Count; i++)
                 {
                     if (seen[i] == null)
-                        loadsave = false;
+                        allseen = false;
                 }
 
-                if (trysave || loadsave)
+                if (trysave || allseen)
                     Save();
             }
         }

@@ -81,7 +81,7 @@ namespace InfiniteDoodle
                 // Make sure filelist has been built
                 if (filenames == null)
                 {
-                    EnemurateDirectory();
+                    EnumerateDirectory();
                     return true;
                 }
 
@@ -122,7 +122,7 @@ namespace InfiniteDoodle
             return true;
         }
 
-        void EnemurateDirectory()
+        void EnumerateDirectory()
         {
             StorageContainer container = SignInManager.OpenContainer("InfiniteDoodle");
 
@@ -155,20 +155,20 @@ namespace InfiniteDoodle
                 return false;
 
             Stream stream = null;
-            BinaryReader br = null;
+            BinaryReader reader = null;
                     
             try
             {
                 stream = container.OpenFile(filename, FileMode.Open, FileAccess.Read, FileShare.Read);
-                br = new BinaryReader(stream);
-                int version = br.ReadInt32();
+                reader = new BinaryReader(stream);
+                int version = reader.ReadInt32();
                 if (version > Global.SAVE_VERSION)
                 {
                     success = false;
                 }
                 else
                 {
-                    doodle = new Doodle(br);
+                    doodle = new Doodle(reader);
                     doodle.Name = filename;
                 }
             }
@@ -180,8 +180,8 @@ namespace InfiniteDoodle
             {
                 try
                 {
-                    if (br != null)
-                        br.Close();
+                    if (reader != null)
+                        reader.Close();
 
                     if (stream != null)
                         stream.Close();

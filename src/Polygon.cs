@@ -24,12 +24,12 @@ namespace InfiniteDoodle
 
             List<short> lineseg;
 
-            Vector2 skip = pointlist[pointlist.Count - 1];
+            Vector2 previous = pointlist[pointlist.Count - 1];
             pointlist[pointlist.Count - 1] = end;
             if (pointlist.Count > 2 && !Triangulify.Process(pointlist, out lineseg))
             {
                 //Invalid, restore the previous point
-                pointlist[pointlist.Count - 1] = skip;
+                pointlist[pointlist.Count - 1] = previous;
             }
 
             //A click starts a new line from there

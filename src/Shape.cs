@@ -111,13 +111,13 @@ namespace InfiniteDoodle
 		
 		public Rect TransformedBound(Matrix transform)
 		{
-			List<VertexPositionColor> V=new List<VertexPositionColor>(vertices.Count);
+			List<VertexPositionColor> transformed=new List<VertexPositionColor>(vertices.Count);
 			for (int i=0;i<vertices.Count;i++)
 			{
-				Vector3 V3=Vector3.Transform(vertices[i].Position,transform);
-				V.Add(new VertexPositionColor(V3,vertices[i].Color));
+				Vector3 pos=Vector3.Transform(vertices[i].Position,transform);
+				transformed.Add(new VertexPositionColor(pos,vertices[i].Color));
 			}
-			return CalculateBound(V);
+			return CalculateBound(transformed);
 		}
 		
 		public virtual void Add(Vector2 pt, float size)
@@ -213,11 +213,11 @@ namespace InfiniteDoodle
 			}
 			else
 			{
-				Vector3 V3=new Vector3(pt,0);
+				Vector3 pt3=new Vector3(pt,0);
 				float minsq=minsize*minsize;
 				for (int i=0;i<vertices.Count-1;i++)
 				{
-					float dist=PointToLineDist(vertices[i].Position,vertices[i+1].Position,V3);
+					float dist=PointToLineDist(vertices[i].Position,vertices[i+1].Position,pt3);
 					if (dist<minsq)
 					{
 						return true;
@@ -271,8 +271,8 @@ namespace InfiniteDoodle
 		
 		private float PointToLineDist(Vector3 v, Vector3 w, Vector3 p)
 		{
-			Vector3 D=w-v;
-			float lsq=D.X*D.X+D.Y*D.Y;
+			Vector3 line=w-v;
+			float lsq=line.X*line.X+line.Y*line.Y;
 			if (lsq==0)
 			{
 				return (p-v).LengthSquared();
@@ -344,12 +344,12 @@ namespace InfiniteDoodle
 			int num=reader.ReadInt32();
 			for (int i=0;i<num;i++)
 			{
-				VertexPositionColor V=new VertexPositionColor();
-				V.Position.X=reader.ReadSingle();
-				V.Position.Y=reader.ReadSingle();
-				V.Position.Z=0;
-				V.Color=color;
-				vertices.Add(V);
+				VertexPositionColor vertex=new VertexPositionColor();
+				vertex.Position.X=reader.ReadSingle();
+				vertex.Position.Y=reader.ReadSingle();
+				vertex.Position.Z=0;
+				vertex.Color=color;
+				vertices.Add(vertex);
 			}
 			num=reader.ReadInt32();
 			for (int i=0;i<num;i++)

@@ -14,13 +14,13 @@ namespace InfiniteDoodle
 
         public override Shape DeepClone()
         {
-            Stamp tmp = new Stamp();
-            DeepCopy(tmp);
-            tmp.stamp = stamp;
-            tmp.pos = pos;
-            tmp.scale = scale;
-            tmp.rotation = rotation;
-            return tmp;
+            Stamp clone = new Stamp();
+            DeepCopy(clone);
+            clone.stamp = stamp;
+            clone.pos = pos;
+            clone.scale = scale;
+            clone.rotation = rotation;
+            return clone;
         }
         public Stamp()
         {
@@ -46,12 +46,12 @@ namespace InfiniteDoodle
         }
         public void CreateStamp()
         {
-            Svg tmp = Svg.stamps[stamp];
+            Svg svg = Svg.stamps[stamp];
 
             vertices.Clear();
             indices.Clear();
-            vertices.AddRange(tmp.Vertices);
-            indices.AddRange(tmp.Indices);
+            vertices.AddRange(svg.Vertices);
+            indices.AddRange(svg.Indices);
 
             Matrix transform = Global.CreateTransform(pos, scale, rotation);
 

@@ -349,11 +349,11 @@ namespace InfiniteDoodle {
 
                         if (transformstr.StartsWith("translate")) {
 
-                            string transsring = transformstr.Substring(9);
+                            string transstring = transformstr.Substring(9);
 
-                            transsring = transsring.Substring(1, transsring.Length - 2);
+                            transstring = transstring.Substring(1, transstring.Length - 2);
 
-                            string[] transtokens = transsring.Split(',');
+                            string[] transtokens = transstring.Split(',');
 
                             if (transtokens.Length != 2) throw new Exception("Wonky translation matrix");
 

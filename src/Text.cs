@@ -96,8 +96,8 @@ namespace InfiniteDoodle
             }
 
             //Scale, rotate and move (in the wrong order the text behaves oddly)
-            Matrix retdeform = Global.CreateTransform(pos, size, angle);
-            Global.ApplyTransform(vertices, retdeform);
+            Matrix transform = Global.CreateTransform(pos, size, angle);
+            Global.ApplyTransform(vertices, transform);
         }
 
         public override void Transform(Matrix matrix, float scale, float rotation)
